@@ -49,6 +49,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Sets the object active; it and its children wake when that makes them active in the hierarchy.
+        /// Deactivating ends the coroutines of its behaviours and its children's.
         /// </summary>
         public void SetActive(bool value)
         {
@@ -56,6 +57,10 @@ namespace UnityEngine
             if (value)
             {
                 Host.wake(this);
+            }
+            else
+            {
+                Host.tree(this, false).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList().ForEach(Host.stop);
             }
         }
 
