@@ -180,6 +180,10 @@ namespace UnityEngine
             foreach (var r in all<MeshRenderer>().Where(r => r.enabled && r.material != null))
             {
                 char c = letter(r.material.color);
+                if (c == ' ')
+                {
+                    continue;
+                }
                 Vector3 p = r.transform.position, e = r.transform.lossyScale;
                 float reach = (Mathf.Abs(e.x) + Mathf.Abs(e.y)) / 2;
                 var covered = new List<(int, int)>();
@@ -197,7 +201,7 @@ namespace UnityEngine
                 {
                     covered.Add((Mathf.RoundToInt(p.x), Mathf.RoundToInt(p.y)));
                 }
-                foreach (var k in covered.Where(k => c != ' ' && (!cells.ContainsKey(k) || p.z < cells[k].z)))
+                foreach (var k in covered.Where(k => (!cells.ContainsKey(k) || p.z < cells[k].z)))
                 {
                     cells[k] = (p.z, c);
                 }
@@ -252,9 +256,8 @@ namespace UnityEngine
         /// </summary>
         private static bool covers(Transform t, Vector3 point, Vector3 size)
         {
-            var local = Vector3.Scale(t.InverseTransformPoint(point), t.lossyScale);
-            var scale = Vector3.Scale(size, t.lossyScale);
-            return Mathf.Abs(local.x) <= Mathf.Abs(scale.x) / 2 + 1e-4f && Mathf.Abs(local.y) <= Mathf.Abs(scale.y) / 2 + 1e-4f;
+            var local = t.InverseTransformPoint(point);
+            return Mathf.Abs(local.x) <= size.x / 2 + 1e-4f && Mathf.Abs(local.y) <= size.y / 2 + 1e-4f;
         }
 
         /// <summary>
