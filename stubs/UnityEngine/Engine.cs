@@ -82,7 +82,10 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        public float alpha = 1f;
+        private float opacity = 1f;
+
+        // Kept within 0..1, as in Unity.
+        public float alpha { get => opacity; set => opacity = Mathf.Clamp01(value); }
         public bool blocksRaycasts = true;
     }
 
