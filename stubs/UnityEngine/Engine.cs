@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         // Fixed frames of 1/60 s.
         public static float deltaTime => 1f / 60f;
-        public static float time => (float)Host.now;
     }
 
     public sealed class WaitForSeconds
