@@ -231,7 +231,7 @@ public class GameTests
         Assert.Equal((count(A_Unit.unitTypes.Carbon), count(A_Unit.unitTypes.Energy), count(A_Unit.unitTypes.Volume)), (game.i_Carbon, game.i_Energy, game.i_Waste));
         Assert.All(blocks, b => Assert.False(b));
         int sum = waste.Count;
-        Assert.Equal(sum > 20 ? "Danger" : sum >= 10 ? "Warning" : sum >= 5 ? "Ok" : sum > 0 ? "Good" : "Nice!", text("Popup"));
+        Assert.Equal(sum >= 20 ? "Danger" : sum >= 10 ? "Warning" : sum >= 5 ? "Ok" : sum > 0 ? "Good" : "Nice!", text("Popup"));
         Assert.Equal(sum > 15, text("WasteWarning") != null);
         run("wait 2");
         Assert.Equal(waste.Take(49).Select((u, k) => (k / 7 - 3f, k % 7 - 3f)), waste.Take(49).Select(u => (u.transform.position.x, u.transform.position.y)));
@@ -241,6 +241,21 @@ public class GameTests
         var next = offers()[0];
         run("down 9 6", "move -12 0", "move -3 -3");
         Assert.Equal(-12f, next.transform.position.x);
+    }
+
+    [Fact]
+    public void exactlyTwentyWasteUnitsShowDanger()
+    {
+        start(19);
+        run("wait 1.1");
+        buy(3, -8, 0);
+        for (int i = 1; i < 5; i++)
+        {
+            run("wait 1.1");
+            fit(i);
+        }
+        run("wait 1.1", "click EndDay", "wait 0.2");
+        Assert.Equal((20, "Danger"), (game.i_Carbon + game.i_Energy + game.i_Waste, text("Popup")));
     }
 
     [Fact]

@@ -345,7 +345,7 @@ public class A_Controller : MonoBehaviour
             { Popup.runPopup("Ok", Color.yellow); }
         if ((i_Energy + i_Carbon + i_Waste) < 20)
             { Popup.runPopup("Warning", Color.Lerp(Color.yellow, Color.red, 0.5f)); }
-        if ((i_Energy + i_Carbon + i_Waste) > 20)
+        if ((i_Energy + i_Carbon + i_Waste) >= 20)
             { Popup.runPopup("Danger", Color.red); }
     }
 

@@ -103,7 +103,7 @@ public class A_Unit : MonoBehaviour
         uNeighbors = new A_Unit[4];
         uNeighbors[0] = A_Controller.instance.gridConnection[(int)transform.position.x, (int)transform.position.y + 1];
         uNeighbors[1] = A_Controller.instance.gridConnection[(int)transform.position.x, (int)transform.position.y - 1];
-        uNeighbors[2] = A_Controller.instance.gridConnection[(int)transform.position.x+1, (int)transform.position.y + 1];
-        uNeighbors[3] = A_Controller.instance.gridConnection[(int)transform.position.x-1, (int)transform.position.y + 1];
+        uNeighbors[2] = A_Controller.instance.gridConnection[(int)transform.position.x+1, (int)transform.position.y];
+        uNeighbors[3] = A_Controller.instance.gridConnection[(int)transform.position.x-1, (int)transform.position.y];
     }
 }
