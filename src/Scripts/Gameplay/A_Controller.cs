@@ -339,13 +339,13 @@ public class A_Controller : MonoBehaviour
         yield return new WaitForSeconds(0.1f);
         if ((i_Energy + i_Carbon + i_Waste)<=0)
             {Popup.runPopup("Nice!", Color.green);}
-        if ((i_Energy + i_Carbon + i_Waste) < 5)
+        else if ((i_Energy + i_Carbon + i_Waste) < 5)
             { Popup.runPopup("Good", Color.Lerp(Color.yellow, Color.green, 0.5f)); }
-        if ((i_Energy + i_Carbon + i_Waste) < 10)
+        else if ((i_Energy + i_Carbon + i_Waste) < 10)
             { Popup.runPopup("Ok", Color.yellow); }
-        if ((i_Energy + i_Carbon + i_Waste) < 20)
+        else if ((i_Energy + i_Carbon + i_Waste) < 20)
             { Popup.runPopup("Warning", Color.Lerp(Color.yellow, Color.red, 0.5f)); }
-        if ((i_Energy + i_Carbon + i_Waste) >= 20)
+        else if ((i_Energy + i_Carbon + i_Waste) >= 20)
             { Popup.runPopup("Danger", Color.red); }
     }
 
