@@ -126,6 +126,7 @@ public class GameTests
         run("move -8 0", "wait 0.2", "up", "wait 3");
         Assert.Null(text("Cost2"));
         Assert.Equal(9f, token.position.x);
+        Assert.Equal("Points: " + o[1].points, text("Score"));
 
         // The placed block is no longer on offer: clicking it buys nothing.
         run("down -8 0", "up");

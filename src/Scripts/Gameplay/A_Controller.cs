@@ -147,7 +147,7 @@ public class A_Controller : MonoBehaviour
         s_timeline.value = slowSlider;
 
         pointsSlow = Mathf.Lerp(pointsSlow, points, Time.deltaTime * 2f);
-        t_Score.text = "Points: " + ((int)pointsSlow).ToString();
+        t_Score.text = "Points: " + Mathf.RoundToInt(pointsSlow).ToString();
 
         // Win Medals
         if (pointsHist != points)
