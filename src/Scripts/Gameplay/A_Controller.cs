@@ -84,7 +84,7 @@ public class A_Controller : MonoBehaviour
 
     float i_CarbonSlow;
     float i_EnergySlow;
-    float i_VolumeSlow;
+    float i_WasteSlow;
 
     List<A_Unit> cUnits = new List<A_Unit>();
     List<A_Unit> eUnits = new List<A_Unit>();
@@ -173,11 +173,11 @@ public class A_Controller : MonoBehaviour
 
         i_CarbonSlow = Mathf.Lerp(i_CarbonSlow, i_Carbon, Time.deltaTime * 2);
         i_EnergySlow = Mathf.Lerp(i_EnergySlow, i_Energy, Time.deltaTime * 2);
-        i_VolumeSlow = Mathf.Lerp(i_VolumeSlow, i_Waste, Time.deltaTime * 2);
+        i_WasteSlow = Mathf.Lerp(i_WasteSlow, i_Waste, Time.deltaTime * 2);
 
         t_iCarbon.text = "Carbon = " + Mathf.RoundToInt(i_CarbonSlow).ToString();
         t_iEnergy.text = "Energy = " + Mathf.RoundToInt(i_EnergySlow).ToString();
-        t_iWaste.text = "Waste = " + Mathf.RoundToInt(i_VolumeSlow).ToString();
+        t_iWaste.text = "Waste = " + Mathf.RoundToInt(i_WasteSlow).ToString();
 
         t_iWasteWarning.enabled = (i_Carbon+ i_Energy+ i_Waste) > 15;
 
@@ -275,7 +275,7 @@ public class A_Controller : MonoBehaviour
 
     void cleaveUnits()
     {
-        List<A_Unit> cleavedShapes = new List<A_Unit>();
+        List<A_Unit> cleavedUnits = new List<A_Unit>();
         for (int i = 0; i < A_Block.globalUnits.Count; i++)
         {
             if (A_Block.globalUnits[i])
@@ -288,16 +288,16 @@ public class A_Controller : MonoBehaviour
                         if (!boundary.bounds.Contains(p))
                         {
                             A_Block.globalUnits[i].transform.parent = null;
-                            cleavedShapes.Add(A_Block.globalUnits[i]);
+                            cleavedUnits.Add(A_Block.globalUnits[i]);
                         }
                     }
                 }
             }
         }
-        addWasteShape(cleavedShapes);
+        addWasteShape(cleavedUnits);
     }
 
-    void addWasteShape(List<A_Unit> cShapes)
+    void addWasteShape(List<A_Unit> cleavedUnits)
     {
         A_Block newBlock = Instantiate(genericBlock, blockSpawn1.position, blockSpawn1.rotation);
         newBlock.name = "CleaveBlock";
@@ -307,7 +307,7 @@ public class A_Controller : MonoBehaviour
         newBlock.r_Energy= 0;
         newBlock.canCollide = true;
         var ind = 0;
-        foreach (var item in cShapes)
+        foreach (var item in cleavedUnits)
         {
             ind++;
             item.transform.parent = newBlock.transform;

@@ -40,20 +40,20 @@ public class A_GridSnap : MonoBehaviour
         {
             return null;
         }
-        Vector3[] _out = new Vector3[totalSpaces];
+        Vector3[] spaces = new Vector3[totalSpaces];
         var dimensions = new Vector2((int)transform.localScale.x, (int)transform.localScale.y);
         int u = 0;
         for (int i = 0; i < (int)dimensions.x; i++)
         {
             for (int j = 0; j < (int)dimensions.y; j++)
             {
-                _out[u] = transform.position + (new Vector3(i - dimensions.x / 2 + 0.5f, j - dimensions.y / 2 + 0.5f, 0));
+                spaces[u] = transform.position + (new Vector3(i - dimensions.x / 2 + 0.5f, j - dimensions.y / 2 + 0.5f, 0));
                 u += 1;
                 if (u >= totalSpaces){break;}
             }
             if (u >= totalSpaces) { break; }
         }
-        return _out;
+        return spaces;
     }
 
     private Vector2 roundPos(Vector2 posIn, float factor)

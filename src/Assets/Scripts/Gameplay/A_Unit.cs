@@ -42,13 +42,13 @@ public class A_Unit : MonoBehaviour
             initialized = parentBlock.initialized;
         }
 
-        int sumSumCheck = (afford ? 1 : 0) + (collide ? 1 : 0) + (outOfBounds ? 1 : 0) + (neutral ? 1 : 0) + (initialized ? 1 : 0) + ((int)unitType);
-        if(sumCheck != sumSumCheck)
+        int newSumCheck = (afford ? 1 : 0) + (collide ? 1 : 0) + (outOfBounds ? 1 : 0) + (neutral ? 1 : 0) + (initialized ? 1 : 0) + ((int)unitType);
+        if(sumCheck != newSumCheck)
         {
             changeUnitType();
         }
 
-        sumCheck = sumSumCheck;
+        sumCheck = newSumCheck;
 
         slowColor = Color.Lerp(slowColor, targetColor, Time.deltaTime * 10f);
         unitMat.color = slowColor;
