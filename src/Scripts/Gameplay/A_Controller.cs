@@ -124,7 +124,7 @@ public class A_Controller : MonoBehaviour
     void Start()
     {
         Screen.fullScreen = false;
-        t_LastScore.text = "Last Score: " + 0.ToString();
+        t_LastScore.text = "Last Score: 0";
         genericBlock.gameObject.SetActive(false);
         resetGame();
     }
@@ -194,9 +194,9 @@ public class A_Controller : MonoBehaviour
         timeOfDay = TOD.Start;
         points = 0;
         day = days.Monday;
-        instance.t_Cost1.transform.parent.gameObject.SetActive(false);
-        instance.t_Cost2.transform.parent.gameObject.SetActive(false);
-        instance.t_Cost3.transform.parent.gameObject.SetActive(false);
+        t_Cost1.transform.parent.gameObject.SetActive(false);
+        t_Cost2.transform.parent.gameObject.SetActive(false);
+        t_Cost3.transform.parent.gameObject.SetActive(false);
         b_actionButton.interactable = false;
         i_Energy = 0;
         i_Carbon = 0;
@@ -217,13 +217,11 @@ public class A_Controller : MonoBehaviour
 
     void generateBlockSet()
     {
-        int cBlocks;
         for (int i = 0; i < blockSetGenerated.Length; i++)
         {
             Destroy(blockSetGenerated[i]);
         }
-        cBlocks = blockDataSet.Length * 3;
-        blockSetGenerated = new A_Block[cBlocks];
+        blockSetGenerated = new A_Block[blockDataSet.Length * 3];
         for (int i = 0; i < blockSetGenerated.Length; i++)
         {
             blockSetGenerated[i] = addShapeAction(blockSpawn1, false);
@@ -531,7 +529,7 @@ public class A_Controller : MonoBehaviour
             Destroy(ab2.gameObject);
             Destroy(ab3.gameObject);
             ab1.transform.localScale = Vector3.one;
-            StartCoroutine(moveToken(t_Cost1.transform.parent, instance.rt_budget));
+            StartCoroutine(moveToken(t_Cost1.transform.parent, rt_budget));
             t_Cost2.transform.parent.gameObject.SetActive(false);
             t_Cost3.transform.parent.gameObject.SetActive(false);
         }
@@ -540,7 +538,7 @@ public class A_Controller : MonoBehaviour
             Destroy(ab1.gameObject);
             Destroy(ab3.gameObject);
             ab2.transform.localScale = Vector3.one;
-            StartCoroutine(instance.moveToken(t_Cost2.transform.parent, instance.rt_budget));
+            StartCoroutine(moveToken(t_Cost2.transform.parent, rt_budget));
             t_Cost1.transform.parent.gameObject.SetActive(false);
             t_Cost3.transform.parent.gameObject.SetActive(false);
         }
@@ -549,7 +547,7 @@ public class A_Controller : MonoBehaviour
             Destroy(ab1.gameObject);
             Destroy(ab2.gameObject);
             ab3.transform.localScale = Vector3.one;
-            StartCoroutine(instance.moveToken(t_Cost3.transform.parent, instance.rt_budget));
+            StartCoroutine(moveToken(t_Cost3.transform.parent, rt_budget));
             t_Cost1.transform.parent.gameObject.SetActive(false);
             t_Cost2.transform.parent.gameObject.SetActive(false);
         }

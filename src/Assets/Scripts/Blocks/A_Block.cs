@@ -225,8 +225,8 @@ public class A_Block : MonoBehaviour
             height = h;
         }
 
-        evenX = width % 2 == 0 ? true : false;
-        evenY = height % 2 == 0 ? true : false;
+        evenX = width % 2 == 0;
+        evenY = height % 2 == 0;
     }
 
 
@@ -376,7 +376,7 @@ public class A_Block : MonoBehaviour
     /// </summary>
     private void randomBuild()
     {
-        float side = Mathf.CeilToInt(Mathf.Sqrt((float)(r_Carbon + r_Energy + r_Volume)));
+        float side = Mathf.CeilToInt(Mathf.Sqrt(r_Carbon + r_Energy + r_Volume));
 
         int tempC = r_Carbon;
         int tempV = r_Volume;
@@ -389,8 +389,8 @@ public class A_Block : MonoBehaviour
         h = Mathf.Clamp((int)(side - rnd), 1, 6); //Height random number
 
         //Even height or width?
-        evenX = w % 2 == 0 ? true : false;
-        evenY = h % 2 == 0 ? true : false;
+        evenX = w % 2 == 0;
+        evenY = h % 2 == 0;
 
         int c = 0;
         Vector2 adjust;
@@ -416,22 +416,22 @@ public class A_Block : MonoBehaviour
 
                 if (tempC > 0)
                 {
-                    newUnit.GetComponent<A_Unit>().unitType = A_Unit.unitTypes.Carbon;
+                    newUnit.unitType = A_Unit.unitTypes.Carbon;
                     tempC--;
                 }
                 else if (tempE > 0)
                 {
-                    newUnit.GetComponent<A_Unit>().unitType = A_Unit.unitTypes.Energy;
+                    newUnit.unitType = A_Unit.unitTypes.Energy;
                     tempE--;
                 }
                 else if (tempV > 0)
                 {
-                    newUnit.GetComponent<A_Unit>().unitType = A_Unit.unitTypes.Volume;
+                    newUnit.unitType = A_Unit.unitTypes.Volume;
                     tempV--;
                 }
                 else
                 {
-                    newUnit.GetComponent<A_Unit>().unitType = A_Unit.unitTypes.NA;
+                    newUnit.unitType = A_Unit.unitTypes.NA;
                 }
 
 
