@@ -142,7 +142,7 @@ public class A_Controller : MonoBehaviour
             t_HighScore.text = "High Score: 0";
         }
 
-        var tod = (float)timeOfDay / 6;
+        var tod = (float)timeOfDay / (int)TOD.COUNT;
         slowSlider = Mathf.Lerp(slowSlider, (float)day + tod, Time.deltaTime * 5f);
         s_timeline.value = slowSlider;
 
